@@ -132,26 +132,61 @@ namespace ChainlinkExample
             int step = mPanel.GridInterval;
             switch (keyData)
             {
-                case Keys.Left: mPanel.ScrollViewFocus(new PointF(step, 0)); break;
-                case Keys.Right: mPanel.ScrollViewFocus(new PointF(-step, 0)); break;
-                case Keys.Up: mPanel.ScrollViewFocus(new PointF(0, step)); break;
-                case Keys.Down: mPanel.ScrollViewFocus(new PointF(0, -step)); break;
-                case Keys.D1: case Keys.D2: case Keys.D3: case Keys.D4:
+                case Keys.Left:
+                    mPanel.ScrollViewFocus(new PointF(step, 0));
+                    break;
+                case Keys.Right:
+                    mPanel.ScrollViewFocus(new PointF(-step, 0));
+                    break;
+                case Keys.Up:
+                    mPanel.ScrollViewFocus(new PointF(0, step));
+                    break;
+                case Keys.Down:
+                    mPanel.ScrollViewFocus(new PointF(0, -step));
+                    break;
+                case Keys.D1:
+                case Keys.D2:
+                case Keys.D3:
+                case Keys.D4:
                     var shown = mBars[keyData - Keys.D1];
-                    if (mPanel.IsVisibleContains(shown)) mPanel.RemoveVisibleList(shown); else mPanel.AddVisibleList(shown);
+                    if (mPanel.IsVisibleContains(shown))
+                    {
+                        mPanel.RemoveVisibleList(shown);
+                    }
+                    else
+                    {
+                        mPanel.AddVisibleList(shown);
+                    }
                     break;
-                case Keys.F1: case Keys.F2: case Keys.F3: case Keys.F4:
+                case Keys.F1:
+                case Keys.F2:
+                case Keys.F3:
+                case Keys.F4:
                     var repeated = mBars[keyData - Keys.F1];
-                    if (mPanel.IsRepeatContains(repeated)) mPanel.RemoveRepeatList(repeated); else mPanel.AddRepeatList(repeated);
+                    if (mPanel.IsRepeatContains(repeated))
+                    {
+                        mPanel.RemoveRepeatList(repeated);
+                    }
+                    else
+                    {
+                        mPanel.AddRepeatList(repeated);
+                    }
                     break;
-                case Keys.A: mAllFaces = !mAllFaces; break;
-                case Keys.F: mFace = mFace == TCBarFace.Front ? TCBarFace.Back : TCBarFace.Front; break;
-                case Keys.S: mPanel.UseSnailDiff = !mPanel.UseSnailDiff; break;
+                case Keys.A:
+                    mAllFaces = !mAllFaces;
+                    break;
+                case Keys.F:
+                    mFace = mFace == TCBarFace.Front ? TCBarFace.Back : TCBarFace.Front;
+                    break;
+                case Keys.S:
+                    mPanel.UseSnailDiff = !mPanel.UseSnailDiff;
+                    break;
                 case Keys.E:
                     mPanel.MouseState = mPanel.MouseState == ChainlinkDesignPanel.MouseRectState.Edge
                         ? ChainlinkDesignPanel.MouseRectState.Cell : ChainlinkDesignPanel.MouseRectState.Edge;
                     break;
-                default: return base.ProcessCmdKey(ref msg, keyData);
+                default:
+                    return base.ProcessCmdKey(ref msg, keyData);
             }
             RefreshAll();
             return true;
