@@ -74,10 +74,9 @@ namespace TexTricotControls.Forms
         /// </summary>
         private void ChainlinkDesignPanel_Resize(object sender, EventArgs e)
         {
+            // A zero-width or zero-height panel keeps its last bitmap, so Redraw can still use it.
+            if (0 == this.Width || 0 == this.Height) return;
             if (null != mChainlinkImageBuffer) { mChainlinkImageBuffer.Dispose(); }
-            // A zero-height panel keeps the disposed bitmap, so Redraw must not run until a later
-            // resize recreates it.
-            if (0 == this.Height) return;
             var width = this.Width;
             var height = this.Height;
             mChainlinkImageBuffer = new Bitmap(width, height);
@@ -815,7 +814,7 @@ namespace TexTricotControls.Forms
             mNeedRenderChainlink = false;
 
             // mouse tracking rectangle rendering
-            if (mNeedRenderMouseRect && mAlwaysRenderMouseRect)
+            if (mNeedRenderMouseRect || mAlwaysRenderMouseRect)
             {
                 RenderMouseRectangle(g, context);
             }
@@ -1199,9 +1198,8 @@ namespace TexTricotControls.Forms
             var thisLapping = chainlink.GetLapping(topCourse);
 
             var o = X2EndToCanvasPoint(prevLapping, c.canvas, c.interval, c.viewFocus, nodeRadius, thisLapping.X1);
-            // The start point sits half a cell to the right of and one radius below the previous
-            // course's exit point. This matches the offsets used for linear segments.
-            info.Add(GeneralRenderInfo.StartFrom((int)(o.X + c.interval * 0.5f), (int)(o.Y + c.chainlinkRadius)));
+            // The start point is the previous course's exit point, as for the connector in RenderChainlink.
+            info.Add(GeneralRenderInfo.StartFrom(o.X, o.Y));
 
             for (int course = topCourse; course < c.maxCourse.Y; course++)
             {

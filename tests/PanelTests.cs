@@ -294,7 +294,7 @@ namespace TexTricotControls.Tests
         }
 
         [Fact]
-        public void ADraggedSelectionIsKeptAndDrawnWhenTheMouseRectIsRefreshed()
+        public void ADraggedSelectionIsKeptAndDrawnAlwaysOrWhenTheMouseRectIsRefreshed()
         {
             var panel = new TestPanel();
             panel.MoveMouse(245, 200);
@@ -308,15 +308,14 @@ namespace TexTricotControls.Tests
             Assert.Equal(new Point(5, 7), panel.GridCellAreaEnd);
 
             // The rectangle encloses cells (2, 4) to (5, 7): x from 177 to 257, y from 137 to 217.
-            Assert.False(Has(Draw(panel), Color.Green, 0, 0, 299, 299));
-            panel.RefreshMouseRect();
             var bitmap = Draw(panel);
             Assert.True(Has(bitmap, Color.Green, 177, 180, 177, 180));
             Assert.True(Has(bitmap, Color.Green, 257, 180, 257, 180));
             Assert.True(Has(bitmap, Color.Green, 200, 137, 200, 137));
-            Assert.False(Has(Draw(panel), Color.Green, 0, 0, 299, 299));
             panel.AlwaysRenderMouseRect = false;
+            Assert.False(Has(Draw(panel), Color.Green, 0, 0, 299, 299));
             panel.RefreshMouseRect();
+            Assert.True(Has(Draw(panel), Color.Green, 0, 0, 299, 299));
             Assert.False(Has(Draw(panel), Color.Green, 0, 0, 299, 299));
         }
 
@@ -348,6 +347,13 @@ namespace TexTricotControls.Tests
             panel.Size = new Size(320, 240);
 
             Assert.Equal(new Size(320, 240), panel.BitmapOnPanel.Size);
+            Assert.Equal(1, changes);
+
+            // A panel folded to zero width or height keeps its last buffer, so a Redraw still works.
+            panel.Size = new Size(0, 240);
+            panel.Size = new Size(320, 0);
+            panel.RefreshChainlink();
+            Paint(new TestPanel(), panel.Redraw);
             Assert.Equal(1, changes);
         }
 
