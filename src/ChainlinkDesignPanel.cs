@@ -77,9 +77,7 @@ namespace TexTricotControls.Forms
             // A zero-width or zero-height panel keeps its last bitmap, so Redraw can still use it.
             if (0 == this.Width || 0 == this.Height) return;
             if (null != mChainlinkImageBuffer) { mChainlinkImageBuffer.Dispose(); }
-            var width = this.Width;
-            var height = this.Height;
-            mChainlinkImageBuffer = new Bitmap(width, height);
+            mChainlinkImageBuffer = new Bitmap(this.Width, this.Height);
 
             // ViewChanged イベント発生
             if (null != ViewChanged) ViewChanged();
@@ -347,11 +345,9 @@ namespace TexTricotControls.Forms
         private Point GetGridCellAreaBegin()
         {
             var context = CreateRenderingContext();
-            var begin = mCellAreaBegin;
 
             // Get a cell index at the point of mouse.
-            var focus = CanvasPointToGridCellIndex(begin.X, begin.Y, context.canvas, context.interval, context.viewFocus);
-            return focus;
+            return CanvasPointToGridCellIndex(mCellAreaBegin.X, mCellAreaBegin.Y, context.canvas, context.interval, context.viewFocus);
         }
 
         /// <summary>
@@ -383,8 +379,7 @@ namespace TexTricotControls.Forms
             }
 
             // Get a cell index at the point of mouse.
-            var focus = CanvasPointToGridCellIndex(end.X, end.Y, context.canvas, context.interval, context.viewFocus);
-            return focus;
+            return CanvasPointToGridCellIndex(end.X, end.Y, context.canvas, context.interval, context.viewFocus);
         }
 
         /// <summary>
@@ -693,9 +688,8 @@ namespace TexTricotControls.Forms
             var context = CreateRenderingContext();
 
             // キャンバス上の座標に対応するグリッド座標 (右を「+」、下を「+」とする) を取得
-            var focus = CanvasPointToGridCellIndex(CanvasMousePoint.X + offset.X, CanvasMousePoint.Y + offset.Y,
+            return CanvasPointToGridCellIndex(CanvasMousePoint.X + offset.X, CanvasMousePoint.Y + offset.Y,
                 context.canvas, context.interval, context.viewFocus);
-            return focus;
         }
 
         /// <summary>
@@ -1050,8 +1044,7 @@ namespace TexTricotControls.Forms
             for (Int32 i = 0; i < chainlink.CourseCount; i++)
             {
                 TCCourseLapping course = chainlink.GetLapping(i);
-                int tmp = Math.Max(course.X1, course.X2);
-                overlapWales = Math.Max(overlapWales, tmp);
+                overlapWales = Math.Max(overlapWales, Math.Max(course.X1, course.X2));
             }
 
             // optimization
@@ -1418,8 +1411,7 @@ namespace TexTricotControls.Forms
         private void RenderMouseRectangle(System.Drawing.Graphics g, RenderingContext c)
         {
             var pen = new Pen(Color.Green);
-            var state = MouseState;
-            switch (state)
+            switch (MouseState)
             {
                 case MouseRectState.Cell:
                     var gridMouseCell = GridCellMousePoint;
@@ -1431,7 +1423,7 @@ namespace TexTricotControls.Forms
                     var canvasMouseEdge = GridCenterToCanvasPoint(gridMouseEdge, c.canvas, c.interval, c.viewFocus);
                     // The edge rectangle starts at the cell centre. This offsets it half a cell
                     // from the cell rectangle.
-                    g.DrawRectangle(pen, (float)canvasMouseEdge.X, canvasMouseEdge.Y - c.interval * 0.5f, c.interval, c.interval);
+                    g.DrawRectangle(pen, canvasMouseEdge.X, canvasMouseEdge.Y - c.interval * 0.5f, c.interval, c.interval);
                     break;
                 case MouseRectState.CellArea:
                 case MouseRectState.CellAreaSelected:
@@ -1908,7 +1900,7 @@ namespace TexTricotControls.Forms
             var sqrI = (Int32)Math.Sqrt(index + 1);
             // Example: index 4 gives sqrI = (int)sqrt(5) = 2 and restI = 5 - 4 = 1. sqrI is even,
             // so s0 = {1, -1}, and restI <= sqrI gives {1 + 1 - 1, -1 - 1} = {1, -2}.
-            var restI = (Int32)(index + 1 - sqrI * sqrI);
+            var restI = index + 1 - sqrI * sqrI;
             // An even root completes a ring ending at {n/2, -n/2}, and an odd root one ending at
             // {-(n-1)/2, n/2}. restI then steps along the two sides of the next ring: the first
             // sqrI steps go horizontally, the rest vertically.
