@@ -824,43 +824,43 @@ namespace TexTricotControls.Forms
             var context = CreateRenderingContext();
             // The course range is forced to 150 regardless of view or project size.
             context.maxCourse.Y = 150;
-            int barCount0 = 0;
-            int barCount1 = 0;
+            int currentFaceBarCount = 0;
+            int otherFaceBarCount = 0;
             // Pile bars are always drawn last, on top of both faces. The current face is drawn
             // first.
-            int barCount2 = mProject.GuideBars.PileBarCount;
+            int pileBarCount = mProject.GuideBars.PileBarCount;
             mCurrentFace = CurrentFace;
-            TCBarFace face1;
+            TCBarFace otherFace;
             TCBarEntry entry;
             entry.Face = mCurrentFace;
             TCTricotBar tricotBar = null;
             if (mCurrentFace == TCBarFace.Front)
             {
-                barCount0 = mProject.GuideBars.FrontBarCount;
-                barCount1 = mProject.GuideBars.BackBarCount;
-                face1 = TCBarFace.Back;
+                currentFaceBarCount = mProject.GuideBars.FrontBarCount;
+                otherFaceBarCount = mProject.GuideBars.BackBarCount;
+                otherFace = TCBarFace.Back;
             }
             else
             {
-                barCount0 = mProject.GuideBars.BackBarCount;
-                barCount1 = mProject.GuideBars.FrontBarCount;
-                face1 = TCBarFace.Front;
+                currentFaceBarCount = mProject.GuideBars.BackBarCount;
+                otherFaceBarCount = mProject.GuideBars.FrontBarCount;
+                otherFace = TCBarFace.Front;
             }
-            for (int i = 0; i < barCount0; i++)
+            for (int i = 0; i < currentFaceBarCount; i++)
             {
                 entry.Index = i;
                 tricotBar = mProject.GuideBars.GetBarAs<TCTricotBar>(entry.Face, entry.Index);
                 RenderGuideBarRepeat(true, g, context, tricotBar, entry);
             }
-            entry.Face = face1;
-            for (int i = 0; i < barCount1; i++)
+            entry.Face = otherFace;
+            for (int i = 0; i < otherFaceBarCount; i++)
             {
                 entry.Index = i;
                 tricotBar = mProject.GuideBars.GetBarAs<TCTricotBar>(entry.Face, entry.Index);
                 RenderGuideBarRepeat(true, g, context, tricotBar, entry);
             }
             entry.Face = TCBarFace.Pile;
-            for (int i = 0; i < barCount2; i++)
+            for (int i = 0; i < pileBarCount; i++)
             {
                 entry.Index = i;
                 tricotBar = mProject.GuideBars.GetBarAs<TCTricotBar>(entry.Face, entry.Index);
@@ -981,7 +981,7 @@ namespace TexTricotControls.Forms
 
                 int ThreadInfoCount = 0;
                 int start = 0;
-                int limit = 1;
+                int step = 1;
 
                 arrInOut = new bool[RepeatCount];
                 arrYarnColor = new Color[RepeatCount];
@@ -992,7 +992,7 @@ namespace TexTricotControls.Forms
                 {
                     // set decending order
                     start = tricotbar.ThreadInfoCounts - 1;
-                    limit *= (-1);
+                    step *= (-1);
                 }
 
                 // store current thread information
@@ -1007,7 +1007,7 @@ namespace TexTricotControls.Forms
                         arrYarnColor[ThreadInfoCount] = color.RGB;
                         ThreadInfoCount++;
                     }
-                    start += limit;
+                    start += step;
 
                     // ISSUE#Cr.10-改-1，ISSUE#Cr.11対策
                     // See How to use ticot.docs 2014-11-11
@@ -1190,49 +1190,49 @@ namespace TexTricotControls.Forms
             var prevLapping = chainlink.GetLapping(topCourse - 1);
             var thisLapping = chainlink.GetLapping(topCourse);
 
-            var o = X2EndToCanvasPoint(prevLapping, c.canvas, c.interval, c.viewFocus, nodeRadius, thisLapping.X1);
+            var start = X2EndToCanvasPoint(prevLapping, c.canvas, c.interval, c.viewFocus, nodeRadius, thisLapping.X1);
             // The start point is the previous course's exit point, as for the connector in RenderChainlink.
-            info.Add(GeneralRenderInfo.StartFrom(o.X, o.Y));
+            info.Add(GeneralRenderInfo.StartFrom(start.X, start.Y));
 
             for (int course = topCourse; course < c.maxCourse.Y; course++)
             {
                 var nextLapping = chainlink.GetLapping(course + 1);
 
-                var p = X1StartToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus, nodeRadius, prevOut);
-                info.Add(GeneralRenderInfo.LineRenderInfo(p.X, p.Y));
+                var x1Start = X1StartToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus, nodeRadius, prevOut);
+                info.Add(GeneralRenderInfo.LineRenderInfo(x1Start.X, x1Start.Y));
 
                 if (thisLapping.IsLinear())
                 {
                     // 直線
-                    var q = X2CenterToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus);
-                    info.Add(GeneralRenderInfo.LineRenderInfo((int)(q.X + c.interval * 0.5f), (int)(q.Y - c.chainlinkRadius)));
+                    var x2Center = X2CenterToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus);
+                    info.Add(GeneralRenderInfo.LineRenderInfo((int)(x2Center.X + c.interval * 0.5f), (int)(x2Center.Y - c.chainlinkRadius)));
                 }
                 else
                 {
                     // 円弧
-                    var r = X1CenterToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus);
+                    var x1Center = X1CenterToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus);
                     // The sign of the X1 sweep gives the arc direction. A negative sweep means
                     // clockwise, which is the opposite sign convention from the X2 check below.
                     var sweepAngle1 = CalcX1SweepAngle(thisLapping, prevOut);
 
                     bool clockwise1 = sweepAngle1 < 0;
 
-                    info.Add(GeneralRenderInfo.ArcRenderInfo(r.X, (int)(r.Y - c.chainlinkRadius),
-                        (int)(r.X - c.chainlinkRadius), (int)(r.Y - c.chainlinkRadius),
-                        (int)(r.X + c.chainlinkRadius), (int)(r.Y + c.chainlinkRadius),
+                    info.Add(GeneralRenderInfo.ArcRenderInfo(x1Center.X, (int)(x1Center.Y - c.chainlinkRadius),
+                        (int)(x1Center.X - c.chainlinkRadius), (int)(x1Center.Y - c.chainlinkRadius),
+                        (int)(x1Center.X + c.chainlinkRadius), (int)(x1Center.Y + c.chainlinkRadius),
                         clockwise1));
 
-                    var s = X2CenterToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus);
-                    info.Add(GeneralRenderInfo.LineRenderInfo(s.X, s.Y - (int)nodeRadius));
+                    var x2Center = X2CenterToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus);
+                    info.Add(GeneralRenderInfo.LineRenderInfo(x2Center.X, x2Center.Y - (int)nodeRadius));
 
                     var sweepAngle2 = CalcX2SweepAngle(thisLapping, nextLapping.X1);
-                    var t = X2EndToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus, nodeRadius, nextLapping.X1);
+                    var x2End = X2EndToCanvasPoint(thisLapping, c.canvas, c.interval, c.viewFocus, nodeRadius, nextLapping.X1);
 
                     bool clockwise2 = sweepAngle2 > 0;
 
-                    info.Add(GeneralRenderInfo.ArcRenderInfo(t.X, t.Y,
-                        (int)(s.X - c.chainlinkRadius), (int)(s.Y - c.chainlinkRadius),
-                        (int)(s.X + c.chainlinkRadius), (int)(s.Y + c.chainlinkRadius),
+                    info.Add(GeneralRenderInfo.ArcRenderInfo(x2End.X, x2End.Y,
+                        (int)(x2Center.X - c.chainlinkRadius), (int)(x2Center.Y - c.chainlinkRadius),
+                        (int)(x2Center.X + c.chainlinkRadius), (int)(x2Center.Y + c.chainlinkRadius),
                         clockwise2));
                 }
 
@@ -1535,8 +1535,8 @@ namespace TexTricotControls.Forms
             TCCourseLapping courseLapPrev = chainlink.GetLapping(topCourse - 1);    // 前のコースの編みズレ情報
             TCCourseLapping courseLap = chainlink.GetLapping(topCourse);            // 計算のコース編みズレ情報
             TCCourseLapping courseLapNext;                                       // 次のコースの編みズレ情報(なければ、コースを増やす)
-            Point k;
-            Point l;
+            Point connectorStart;
+            Point connectorEnd;
             for (int course = topCourse; course < c.maxCourse.Y; course++)
             {
                 courseLapNext = chainlink.GetLapping(course + 1);
@@ -1564,12 +1564,12 @@ namespace TexTricotControls.Forms
 
                     g.DrawLine(pen, pX1.X - localWaleDiff.X, pX1.Y - localWaleDiff.Y, pX2.X - localWaleDiff.X, pX2.Y - localWaleDiff.Y);
                 }
-                k = X2EndToCanvasPoint(courseLapPrev, c.canvas, c.interval, c.viewFocus, nodeRadius, courseLap.X1);
-                l = X1StartToCanvasPoint(courseLap, c.canvas, c.interval, c.viewFocus, nodeRadius, prevOut);
+                connectorStart = X2EndToCanvasPoint(courseLapPrev, c.canvas, c.interval, c.viewFocus, nodeRadius, courseLap.X1);
+                connectorEnd = X1StartToCanvasPoint(courseLap, c.canvas, c.interval, c.viewFocus, nodeRadius, prevOut);
 
                 // A connector is drawn from the previous course's exit to this course's entry.
                 // Without it, consecutive courses would appear disconnected.
-                g.DrawLine(pen, k.X - localWaleDiff.X, k.Y - localWaleDiff.Y, l.X - localWaleDiff.X, l.Y - localWaleDiff.Y);
+                g.DrawLine(pen, connectorStart.X - localWaleDiff.X, connectorStart.Y - localWaleDiff.Y, connectorEnd.X - localWaleDiff.X, connectorEnd.Y - localWaleDiff.Y);
 
                 if (courseLap.IsLinear())
                 {
