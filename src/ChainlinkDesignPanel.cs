@@ -254,7 +254,7 @@ namespace TexTricotControls.Forms
 
         /// <summary>
         /// A state variable:
-        /// The internal member of EditingMouseRectState.
+        /// The internal member of MouseState.
         /// </summary>
         private MouseRectState mMouseRectState;
 
@@ -351,7 +351,7 @@ namespace TexTricotControls.Forms
         }
 
         /// <summary>
-        /// An internal member of ChainlinkCellAreaBegin.
+        /// An internal member of GridCellAreaBegin.
         /// </summary>
         private Point mCellAreaBegin;
 
@@ -383,7 +383,7 @@ namespace TexTricotControls.Forms
         }
 
         /// <summary>
-        /// An internal member of ChainlinkCellAreaEnd.
+        /// An internal member of GridCellAreaEnd.
         /// </summary>
         private Point mCellAreaEnd;
 
@@ -1649,7 +1649,7 @@ namespace TexTricotControls.Forms
         }
 
         /// <summary>
-        /// Converts to grid index with point of canvas.
+        /// Converts from grid index to point of canvas.
         /// </summary>
         private Point GridCenterToCanvasPoint(Point gridIndex, Size canvas, float interval, PointF viewFocus)
         {
